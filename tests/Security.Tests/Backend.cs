@@ -1,0 +1,39 @@
+using System;
+using System.Net;
+using System.Net.Sockets;
+using Xunit;
+
+// The token cache and the player settings are static, so no two tests run at once.
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
+namespace Security.Tests
+{
+    /// <summary>
+    /// The sign-in backend stand-in, started in-process on a free loopback port.
+    /// </summary>
+    public sealed class Backend : IDisposable
+    {
+        public readonly string baseUrl = "http://127.0.0.1:" + FreePort();
+        private readonly AuthServer server;
+
+        public Backend(double tokenLifetimeMinutes = 60)
+        {
+            server = new AuthServer(baseUrl + "/", TimeSpan.FromMinutes(tokenLifetimeMinutes));
+            server.Start();
+        }
+
+        public static int FreePort()
+        {
+            var listener = new TcpListener(IPAddress.Loopback, 0);
+            listener.Start();
+            var port = ((IPEndPoint)listener.LocalEndpoint).Port;
+            listener.Stop();
+            return port;
+        }
+
+        public void Dispose()
+        {
+            server.Dispose();
+        }
+    }
+}

@@ -1,6 +1,8 @@
 using System;
 using System.Net;
 using System.Net.Sockets;
+using Fidelity.Authentication;
+using UnityEngine;
 using Xunit;
 
 // The token cache and the player settings are static, so no two tests run at once.
@@ -34,6 +36,27 @@ namespace Security.Tests
         public void Dispose()
         {
             server.Dispose();
+        }
+    }
+
+    /// <summary>
+    /// The player settings and the token cache that AuthenticationService reads, set as the game would.
+    /// </summary>
+    public static class GameSettings
+    {
+        public static void UseUserNamePassword(string userName, string password)
+        {
+            PlayerPrefs.SetString(AuthenticationService.AuthForceRgUserPasswordPrefsKey, "true");
+            PlayerPrefs.SetString(AuthenticationService.AuthTestRgUserNamePlayerPrefsKey, userName);
+            PlayerPrefs.SetString(AuthenticationService.AuthTestRgPasswordPlayerPrefsKey, password);
+        }
+
+        public static void Reset()
+        {
+            PlayerPrefs.DeleteKey(AuthenticationService.AuthForceRgUserPasswordPrefsKey);
+            PlayerPrefs.DeleteKey(AuthenticationService.AuthTestRgUserNamePlayerPrefsKey);
+            PlayerPrefs.DeleteKey(AuthenticationService.AuthTestRgPasswordPlayerPrefsKey);
+            new AuthenticationService(null, null).InvalidateCachedCredentials();
         }
     }
 }

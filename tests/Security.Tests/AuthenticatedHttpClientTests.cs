@@ -1,35 +1,23 @@
-using System;
-using System.Threading;
 using System.Threading.Tasks;
 using Fidelity.Authentication;
-using UnityEngine;
 using Xunit;
 
 namespace Security.Tests
 {
-    public class AuthenticatedHttpClientTests : IDisposable
+    public class AuthenticatedHttpClientTests : BackendTest
     {
-        private readonly Backend backend = new Backend();
         private readonly AuthenticatedHttpClient client;
 
         public AuthenticatedHttpClientTests()
         {
-            GameSettings.Reset();
-            var httpClient = new HttpClient(Debug.unityLogger, new CancellationTokenSource());
             var service = new AuthenticationService(new HttpAuthenticationClient(httpClient, backend.baseUrl), new AuthenticationService.PlatformCredentialsProvider());
             client = new AuthenticatedHttpClient(httpClient, service);
-        }
-
-        public void Dispose()
-        {
-            backend.Dispose();
-            GameSettings.Reset();
         }
 
         [Fact]
         public async Task EachVerbReachesTheBackendWithTheToken()
         {
-            GameSettings.UseUserNamePassword("alice", "secret");
+            UseUserNamePassword("alice", "secret");
             var url = backend.baseUrl + "/game";
             Assert.Equal("GET /game alice ", await client.DoGet(url));
             Assert.Equal("POST /game alice 1", await client.DoPost(url, "1"));
@@ -41,7 +29,7 @@ namespace Security.Tests
         [Fact]
         public async Task ARefusedSignInSendsNoRequest()
         {
-            GameSettings.UseUserNamePassword("alice", "");
+            UseUserNamePassword("alice", "");
             var refused = await Assert.ThrowsAsync<HttpClient.RequestException>(() => client.DoPost(backend.baseUrl + "/game", "1"));
             // The backend refuses a request without a token with another body.
             Assert.Equal("Sign-in refused", refused.responseBody);

@@ -1,30 +1,14 @@
 using System;
 using System.Collections.Generic;
-using System.Threading;
 using System.Threading.Tasks;
 using Fidelity.Authentication;
-using UnityEngine;
 using Xunit;
 using Platform = Fidelity.Authentication.AuthenticationService.PlatformCredentialsProvider.PlatformCredentials.Platform;
 
 namespace Security.Tests
 {
-    public class AuthenticationServiceTests : IDisposable
+    public class AuthenticationServiceTests : BackendTest
     {
-        private Backend backend = new Backend();
-        private readonly HttpClient httpClient = new HttpClient(Debug.unityLogger, new CancellationTokenSource());
-
-        public AuthenticationServiceTests()
-        {
-            GameSettings.Reset();
-        }
-
-        public void Dispose()
-        {
-            backend.Dispose();
-            GameSettings.Reset();
-        }
-
         private AuthenticationService Service(AuthenticationService.PlatformCredentialsProvider provider = null)
         {
             return new AuthenticationService(new HttpAuthenticationClient(httpClient, backend.baseUrl), provider ?? new AuthenticationService.PlatformCredentialsProvider());
@@ -33,7 +17,7 @@ namespace Security.Tests
         [Fact]
         public async Task TheForceKeySignsInWithTheUserNameAndPassword()
         {
-            GameSettings.UseUserNamePassword("alice", "secret");
+            UseUserNamePassword("alice", "secret");
             Assert.Equal("alice", (await Service().GetAuthenticationData()).userData.userId);
         }
 
@@ -69,11 +53,11 @@ namespace Security.Tests
         public async Task ARefusedSignInThrowsAndTheNextCallSignsInAgain()
         {
             var service = Service();
-            GameSettings.UseUserNamePassword("alice", "");
+            UseUserNamePassword("alice", "");
             var refused = await Assert.ThrowsAsync<HttpClient.RequestException>(service.GetAuthenticationData);
             Assert.Equal(401, refused.responseCode);
 
-            GameSettings.UseUserNamePassword("alice", "secret");
+            UseUserNamePassword("alice", "secret");
             Assert.Equal("alice", (await service.GetAuthenticationData()).userData.userId);
         }
 

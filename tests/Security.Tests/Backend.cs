@@ -1,6 +1,7 @@
 using System;
 using System.Net;
 using System.Net.Sockets;
+using System.Threading;
 using Fidelity.Authentication;
 using UnityEngine;
 using Xunit;
@@ -40,18 +41,36 @@ namespace Security.Tests
     }
 
     /// <summary>
-    /// The player settings and the token cache that AuthenticationService reads, set as the game would.
+    /// A backend of its own for each test, the program's HttpClient, and the player settings and the
+    /// token cache that AuthenticationService reads, cleared before and after.
     /// </summary>
-    public static class GameSettings
+    public abstract class BackendTest : IDisposable
     {
-        public static void UseUserNamePassword(string userName, string password)
+        protected Backend backend = new Backend();
+        protected readonly HttpClient httpClient = new HttpClient(Debug.unityLogger, new CancellationTokenSource());
+
+        protected BackendTest()
+        {
+            ResetSettings();
+        }
+
+        public void Dispose()
+        {
+            backend.Dispose();
+            ResetSettings();
+        }
+
+        /// <summary>
+        /// As Unity's test-settings menu would store them.
+        /// </summary>
+        protected static void UseUserNamePassword(string userName, string password)
         {
             PlayerPrefs.SetString(AuthenticationService.AuthForceRgUserPasswordPrefsKey, "true");
             PlayerPrefs.SetString(AuthenticationService.AuthTestRgUserNamePlayerPrefsKey, userName);
             PlayerPrefs.SetString(AuthenticationService.AuthTestRgPasswordPlayerPrefsKey, password);
         }
 
-        public static void Reset()
+        private static void ResetSettings()
         {
             PlayerPrefs.DeleteKey(AuthenticationService.AuthForceRgUserPasswordPrefsKey);
             PlayerPrefs.DeleteKey(AuthenticationService.AuthTestRgUserNamePlayerPrefsKey);

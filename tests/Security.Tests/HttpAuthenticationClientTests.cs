@@ -1,27 +1,18 @@
 using System;
 using System.Collections.Generic;
-using System.Threading;
 using System.Threading.Tasks;
 using Fidelity.Authentication;
-using UnityEngine;
 using Xunit;
 
 namespace Security.Tests
 {
-    public class HttpAuthenticationClientTests : IDisposable
+    public class HttpAuthenticationClientTests : BackendTest
     {
-        private readonly Backend backend = new Backend();
-        private readonly HttpClient httpClient = new HttpClient(Debug.unityLogger, new CancellationTokenSource());
         private readonly HttpAuthenticationClient client;
 
         public HttpAuthenticationClientTests()
         {
             client = new HttpAuthenticationClient(httpClient, backend.baseUrl);
-        }
-
-        public void Dispose()
-        {
-            backend.Dispose();
         }
 
         /// <summary>

@@ -8,36 +8,28 @@ using Xunit;
 
 namespace Security.Tests
 {
-    public class HttpClientTests : IDisposable
+    public class HttpClientTests : BackendTest
     {
-        private readonly Backend backend = new Backend();
-        private readonly HttpClient client = new HttpClient(Debug.unityLogger, new CancellationTokenSource());
-
-        public void Dispose()
-        {
-            backend.Dispose();
-        }
-
         [Fact]
         public async Task EachVerbReturnsTheBodyAndCarriesItsHeadersAndBody()
         {
-            var signIn = await new HttpAuthenticationClient(client, backend.baseUrl).AuthenticateViveportUser("ann", "1");
+            var signIn = await new HttpAuthenticationClient(httpClient, backend.baseUrl).AuthenticateViveportUser("ann", "1");
             var headers = new List<RequestHeader> { new RequestHeader("Authorization", signIn.token) };
             var url = backend.baseUrl + "/game";
 
-            Assert.Equal("GET /game ann ", await client.DoGet(url, headers));
-            Assert.Equal("POST /game ann {\"a\":1}", await client.DoPost(url, "{\"a\":1}", headers));
-            Assert.Equal("PUT /game ann {\"a\":2}", await client.DoPut(url, "{\"a\":2}", headers));
-            Assert.Equal("PATCH /game ann {\"a\":3}", await client.DoPatch(url, "{\"a\":3}", headers));
-            Assert.Equal("DELETE /game ann {\"a\":4}", await client.DoDelete(url, "{\"a\":4}", headers));
-            Assert.Equal("DELETE /game ann ", await client.DoDelete(url, null, headers));
+            Assert.Equal("GET /game ann ", await httpClient.DoGet(url, headers));
+            Assert.Equal("POST /game ann {\"a\":1}", await httpClient.DoPost(url, "{\"a\":1}", headers));
+            Assert.Equal("PUT /game ann {\"a\":2}", await httpClient.DoPut(url, "{\"a\":2}", headers));
+            Assert.Equal("PATCH /game ann {\"a\":3}", await httpClient.DoPatch(url, "{\"a\":3}", headers));
+            Assert.Equal("DELETE /game ann {\"a\":4}", await httpClient.DoDelete(url, "{\"a\":4}", headers));
+            Assert.Equal("DELETE /game ann ", await httpClient.DoDelete(url, null, headers));
         }
 
         [Fact]
         public async Task ARefusedRequestThrowsItsCodeAndBody()
         {
             var url = backend.baseUrl + "/game";
-            foreach (var send in new Func<Task<string>>[] { () => client.DoGet(url), () => client.DoPost(url, "{}"), () => client.DoDelete(url) })
+            foreach (var send in new Func<Task<string>>[] { () => httpClient.DoGet(url), () => httpClient.DoPost(url, "{}"), () => httpClient.DoDelete(url) })
             {
                 var refused = await Assert.ThrowsAsync<HttpClient.RequestException>(send);
                 Assert.Equal(401, refused.responseCode);
@@ -48,7 +40,7 @@ namespace Security.Tests
         [Fact]
         public async Task AClosedPortGivesCodeZero()
         {
-            var refused = await Assert.ThrowsAsync<HttpClient.RequestException>(() => client.DoGet("http://127.0.0.1:" + Backend.FreePort() + "/game"));
+            var refused = await Assert.ThrowsAsync<HttpClient.RequestException>(() => httpClient.DoGet("http://127.0.0.1:" + Backend.FreePort() + "/game"));
             Assert.Equal(0, refused.responseCode);
         }
 

@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.Security.Authentication;
 using System.Text;
 using System.Threading.Tasks;
@@ -85,9 +86,9 @@ namespace Fidelity.Authentication
         
         public async Task<AuthenticationData> AuthenticatePicoUser(string userAccessToken, string userIdentity, string displayName, string region)
         {
-            // Display name and region are also interpolated unescaped; spaces or & in a display
-            // name change the query.
-            var endpointUrl = authServiceBaseUrl + $"/pico/generate-user-token?access_token={userAccessToken}&userid={userIdentity}&displayname={displayName}&region={region}";
+            // The display name is escaped, as spaces or & in it would change the query; the other
+            // values are interpolated unescaped.
+            var endpointUrl = authServiceBaseUrl + $"/pico/generate-user-token?access_token={userAccessToken}&userid={userIdentity}&displayname={Uri.EscapeDataString(displayName)}&region={region}";
             var getTask = httpClient.DoGet(endpointUrl);
             await getTask;
 
@@ -119,7 +120,7 @@ namespace Fidelity.Authentication
         /// </summary>
         private static AuthenticationData CreateAuthenticationDataFromApiResponse(ApiAuthenticationResponse apiResponse)
         {
-            return new AuthenticationData(apiResponse.token, DateTime.Parse(apiResponse.valid_until), new UserData(apiResponse.user_data.user_identity, apiResponse.user_data.display_name), apiResponse.tracking_id);
+            return new AuthenticationData(apiResponse.token, DateTime.Parse(apiResponse.valid_until, null, DateTimeStyles.AdjustToUniversal), new UserData(apiResponse.user_data.user_identity, apiResponse.user_data.display_name), apiResponse.tracking_id);
         }
     }
 

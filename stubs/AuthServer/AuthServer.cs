@@ -118,7 +118,7 @@ public class AuthServer : IDisposable
         Reply(context, 200, JsonSerializer.Serialize(new
         {
             token,
-            valid_until = DateTime.UtcNow.Add(tokenLifetime).ToString("yyyy-MM-ddTHH:mm:ss", CultureInfo.InvariantCulture),
+            valid_until = DateTime.UtcNow.Add(tokenLifetime).ToString("yyyy-MM-ddTHH:mm:ssK", CultureInfo.InvariantCulture),
             user_data = new { user_identity = identity, display_name = displayName ?? identity },
             tracking_id = Guid.NewGuid().ToString()
         }));

@@ -35,6 +35,23 @@ namespace Security.Tests
         }
 
         [Fact]
+        public async Task ExpiryIsUtcOnADeviceOutsideUtc()
+        {
+            var zone = Environment.GetEnvironmentVariable("TZ");
+            Environment.SetEnvironmentVariable("TZ", "America/New_York");
+            TimeZoneInfo.ClearCachedData();
+            try
+            {
+                await AssertIssued(await client.AuthenticateWelriNorUser("alice", "secret"), "alice", "alice");
+            }
+            finally
+            {
+                Environment.SetEnvironmentVariable("TZ", zone);
+                TimeZoneInfo.ClearCachedData();
+            }
+        }
+
+        [Fact]
         public async Task OculusWithAndWithoutAppId()
         {
             await AssertIssued(await client.AuthenticateOculusUser("o1", "n1", "7"), "o1", "o1");
@@ -51,6 +68,7 @@ namespace Security.Tests
         public async Task Pico()
         {
             await AssertIssued(await client.AuthenticatePicoUser("access", "p1", "Pat", "eu"), "p1", "Pat");
+            await AssertIssued(await client.AuthenticatePicoUser("access", "p2", "Tom & Jerry", "eu"), "p2", "Tom & Jerry");
         }
 
         [Fact]

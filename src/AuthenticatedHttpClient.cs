@@ -18,12 +18,12 @@ namespace Fidelity.Authentication
             this.authenticationService = authenticationService;
         }
 
-        public async Task<string> DoPut(string url, string patchData, List<RequestHeader> requestHeaders = null)
+        public async Task<string> DoPut(string url, string putData, List<RequestHeader> requestHeaders = null)
         {
             // Awaited before the call so the token is fetched, or refreshed, first; a failed
             // sign-in throws here and the request is never sent.
             requestHeaders = await AddAuthHeader(requestHeaders);
-            return await backingClient.DoPut(url, patchData, requestHeaders);
+            return await backingClient.DoPut(url, putData, requestHeaders);
         }
 
         public async Task<string> DoPatch(string url, string patchData, List<RequestHeader> requestHeaders = null)

@@ -30,9 +30,8 @@ namespace Fidelity.Authentication
 
             // Basic auth is base64 of "username:password" in ISO-8859-1; characters outside
             // Latin-1 do not map to their own bytes.
-            var authInfoAsciiBytes = Encoding.GetEncoding("ISO-8859-1").GetBytes(username + ":" + password);
-            var authSchemeAndParameters = Convert.ToBase64String(authInfoAsciiBytes);
-            var authHeader = "Basic " + authSchemeAndParameters;
+            var authInfoBytes = Encoding.GetEncoding("ISO-8859-1").GetBytes(username + ":" + password);
+            var authHeader = "Basic " + Convert.ToBase64String(authInfoBytes);
 
             headers.Add(new RequestHeader("Authorization", authHeader));
             var getTask = httpClient.DoGet(authServiceBaseUrl + "/welrinor/generate-user-token", headers);

@@ -118,7 +118,7 @@ namespace Fidelity.Authentication
             {
                 // Written without taking authLock, so a refresh running at the same time can
                 // overwrite this reset.
-                authenticationData = new AuthenticationData("", new DateTime(0), default(UserData), "");
+                authenticationData = new AuthenticationData("", DateTime.MinValue, default(UserData), "");
             }
         }
 
